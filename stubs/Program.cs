@@ -85,7 +85,7 @@ namespace VeturisStub
             string checkIn = DateTime.Parse(request.Element("Check_in_date").Value, CultureInfo.InvariantCulture).ToString("yyyyMMdd");
             string checkOut = DateTime.Parse(request.Element("Check_out_date").Value, CultureInfo.InvariantCulture).ToString("yyyyMMdd");
             List<XElement> occupancies = request.Elements("Occupancy").ToList();
-            string guests = string.Join(".", occupancies.Select(o => $"{o.Element("Rooms").Value}-{o.Element("Adults").Value}-{o.Element("Children").Value}"));
+            string guests = string.Join(".", occupancies.Select(o => $"{o.Element("Rooms").Value}-{o.Element("Adults").Value}-{o.Element("Children").Value}" + string.Concat(o.Descendants("Age").Select(a => "-" + a.Value))));
             string[] ids = request.Element("HotelList").Value.Split('/');
             List<Hotel> hotels = new List<Hotel>();
             foreach (XElement hotel in Content.Elements("hotel").Where(h => ids.Contains((string)h.Attribute("id"))))

@@ -32,13 +32,4 @@ namespace HotelBookingEngine
             return Penalties != null && Penalties.Length > 0 && Penalties[0].Start > DateTime.Now ? Refundable : NonRefundable;
         }
     }
-
-    public static class HotelRoomsInfo
-    {
-        /// <summary>One room name for each requested room.</summary>
-        public static string[] GetHotelRoomInfo(List<string> RoomNames)
-        {
-            return RoomNames.ToArray();
-        }
-    }
 }
