@@ -3,8 +3,7 @@
 # in the background on http://127.0.0.1:8790/ with its output in stubs/stand-in.log; does nothing for what already runs.
 set -euo pipefail
 cd "$(dirname "$0")"
-bash ../db/start.sh
-PGPASSWORD=backend psql -qX -v ON_ERROR_STOP=1 -h 127.0.0.1 -U backend -d hotels -f sample.sql
+bash ../db/start.sh "$PWD/sample.sql"
 if ! (exec 3<>/dev/tcp/127.0.0.1/8790) 2>/dev/null; then
     dotnet build -v q -nologo . >/dev/null
     nohup dotnet run --no-build --project . -- http://127.0.0.1:8790/ vetuser vetpass agency agencypass >stand-in.log 2>&1 &
