@@ -20,9 +20,9 @@ namespace HotelSources
     public class Veturis : HotelBookingEngine.IHotel
     {
         #region Variables
-        public static string _userName = string.Empty;
-        public static string _password = string.Empty;
-        public static string miscellaneous = string.Empty;
+        public string _userName = string.Empty;
+        public string _password = string.Empty;
+        public string miscellaneous = string.Empty;
         public static string HotelActionURL = "https://xmlservices.veturis.com/xmlWebServices.php";
         HotelSearchRQ _searchRequest;
         string traceid = string.Empty;
@@ -56,25 +56,32 @@ namespace HotelSources
                                 HotelSearchRS cityResponse = new HotelSearchRS();
                                 cityResponse.HotelStays = new List<HotelStay>();
                                 cityResponse.Filter = response.Filter;
+                                List<HotelSearch.Hotel> CityHotels = new List<HotelSearch.Hotel>();
                                 Parallel.ForEach(pSearchRequest.Request.HotelCity.VeturisCode.Split(','), CityCode =>
                                 {
                                     string pSearchRQ = GetSearchRQ(CityCode);
-                                    if (GetSupplierRS(pSearchRQ, HotelActionURL, ref pSearchRS))
+                                    string pCityRS = string.Empty;
+                                    if (GetSupplierRS(pSearchRQ, HotelActionURL, ref pCityRS))
                                     {
-                                        RequestXml += pSearchRQ;
-                                        ResponseXml += pSearchRS;
+                                        lock (CityHotels)
+                                        {
+                                            RequestXml += pSearchRQ;
+                                            ResponseXml += pCityRS;
+                                            CollectHotels(new[] { Task.FromResult(pCityRS) }, CityHotels);
+                                        }
                                     }
                                     else
                                     {
                                         Audit.SaveXml($@"Veturis/Search/RQ_{CityCode}{traceid}", pSearchRQ);
-                                        Audit.SaveXml($@"Veturis/Search/RS_{CityCode}{traceid}", pSearchRS);
-                                        Audit.Add(traceid, EventType.Search.ToString(), "supplier interation failed", string.Empty, "Veturis", false, pSearchRQ, pSearchRS, 0, 0);
+                                        Audit.SaveXml($@"Veturis/Search/RS_{CityCode}{traceid}", pCityRS);
+                                        Audit.Add(traceid, EventType.Search.ToString(), "supplier interation failed", string.Empty, "Veturis", false, pSearchRQ, pCityRS, 0, 0);
                                     }
                                 });
+                                GetSearchRS(CityHotels, ref cityResponse, ref SupplierCount, ref ParseCount);
                                 if (cityResponse != null && cityResponse.HotelStays != null && cityResponse.HotelStays.Count > 0)
                                 {
                                     Audit.SaveXml($@"Veturis/Search/RQ_{traceid}", "<HotelRequests>" + RequestXml + "</HotelRequests>");
-                                    Audit.SaveXml($@"Veturis/Search/RS_{traceid}", "<HotelResults>" + ResponseXml + "</HotelResults>");
+                                    Audit.SaveXml($@"Veturis/Search/RS_{traceid}", Core.Common.Serialize<List<HotelSearch.Hotel>>(CityHotels));
                                     response.HotelStays = response.HotelStays.Concat(cityResponse.HotelStays.ToList()).ToList();
                                     Audit.Add(traceid, EventType.Search.ToString(), "successfull supplier interation", string.Empty, "Veturis", true, "<HotelRequests>" + RequestXml + "</HotelRequests>", "<HotelResults>" + ResponseXml + "</HotelResults>", SupplierCount, ParseCount);
                                 }
@@ -141,8 +148,9 @@ namespace HotelSources
                         if (searchResult.Response.Hotels != null)
                             hotelList.AddRange(searchResult.Response.Hotels.Hotel);
                     }
-                    catch (Exception)
+                    catch (Exception ex)
                     {
+                        Audit.Add(traceid, EventType.Search.ToString(), $@"exception while parsing search response: Exception - {ex.Message}", ex.ToString(), "Veturis", false, "", result, 0, 0);
                     }
                 }
             }
@@ -476,7 +484,7 @@ namespace HotelSources
                         var objRoom = hotel.Accommodations.Room.Where(r => r.Board != null)
                        .SelectMany(r => r.Board, (room, board) => new { Room = room, Board = board })
                          .OrderBy(x => Convert.ToDecimal(x.Board.PriceAgency)).FirstOrDefault();
-                        Meal = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(GetBoardType(Convert.ToInt32(objRoom.Room.Board.FirstOrDefault().Board_type.ID)));
+                        Meal = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(GetBoardType(Convert.ToInt32(objRoom.Board.Board_type.ID)));
                         if (!string.IsNullOrEmpty(_searchRequest.Request.MealType) && !_searchRequest.Request.MealType.ToUpper().Split(',').Contains(Meal))
                         {
                             continue;
@@ -490,29 +498,29 @@ namespace HotelSources
                             hotelstay.BasicPropertyInfo.Meals += (!string.IsNullOrEmpty(hotelstay.BasicPropertyInfo.Meals) ? "," : "") + Meal;
 
                         string Price = string.Empty;
-                        if (objRoom.Room.Board.FirstOrDefault().PriceAgency != null)
-                            Price = objRoom.Room.Board.FirstOrDefault().PriceAgency;
+                        if (objRoom.Board.PriceAgency != null)
+                            Price = objRoom.Board.PriceAgency;
                         else
-                            Price = objRoom.Room.Board.FirstOrDefault().PriceAgency;
+                            Price = objRoom.Board.PriceAgency;
                         if (MinPrice == 0 || MinPrice > Convert.ToDecimal(Price))
                         {
-                            BedType = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(GetBoardType(Convert.ToInt32(objRoom.Room.Board.FirstOrDefault().Board_type.ID)));
+                            BedType = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(GetBoardType(Convert.ToInt32(objRoom.Board.Board_type.ID)));
                             MinPrice = Math.Round(Convert.ToDecimal(Price), 2);
                             if (objRoom.Board.Refundable == "Y")
                             {
                                 if (objRoom.Board.Cancellation != null)
                                 {
                                     if (objRoom.Board.Cancellation.From != null)
-                                        LastCancellationDeadline[0] = Convert.ToDateTime(objRoom.Board.Cancellation.From != null ? objRoom.Board.Cancellation.From : DateTime.Now.ToString());
+                                        Array.Fill(LastCancellationDeadline, Convert.ToDateTime(objRoom.Board.Cancellation.From != null ? objRoom.Board.Cancellation.From : DateTime.Now.ToString()));
                                 }
                             }
                             else
-                                LastCancellationDeadline[0] = Convert.ToDateTime(DateTime.Now);
+                                Array.Fill(LastCancellationDeadline, Convert.ToDateTime(DateTime.Now));
                         }
                         if (MinPrice == 0)
                         {
                             TotalAmount = 0;
-                            break;
+                            continue;
                         }
                         TotalAmount += MinPrice;
 
@@ -666,8 +674,7 @@ namespace HotelSources
                                 List<string> RoomNames = new List<string>();
                                 for (int i = 0; i < _searchRequest.Request.Rooms.Length; i++)
                                 {
-                                    if (HotelsReturned != null && !string.IsNullOrEmpty(HotelsReturned.InnerText))
-                                        Meals.Add(MapHotelBoardBasis.GetMappedBoardBasis("Room Only"));
+                                    Meals.Add(MapHotelBoardBasis.GetMappedBoardBasis(GetBoardType(Convert.ToInt32(board.Board_type.ID))));
                                 }
                                 roomtype.FilterMealType = GetBoardType(Convert.ToInt32(board.Board_type.ID));
                                 roomtype.BoardBasis = GetBoardType(Convert.ToInt32(board.Board_type.ID));
@@ -965,8 +972,8 @@ namespace HotelSources
             pBookRQ.Append("<obj>" + SecurityElement.Escape(BookRequest.Accommodation.RoomTypeCode.Split('|')[1]) + "</obj>");
             pBookRQ.Append("<DATOS>" + SecurityElement.Escape(BookRequest.Accommodation.RoomTypeCode.Split('|')[0]) + "</DATOS>");
             pBookRQ.Append("<client>");
-            pBookRQ.Append("<name>MrTest</name>");
-            pBookRQ.Append("<surnames>Testing</surnames>");
+            pBookRQ.Append("<name>" + SecurityElement.Escape(BookRequest.Rooms[0].Adults[0].FirstName) + "</name>");
+            pBookRQ.Append("<surnames>" + SecurityElement.Escape(BookRequest.Rooms[0].Adults[0].LastName) + "</surnames>");
             pBookRQ.Append("<documentNumber>" + SecurityElement.Escape(Convert.ToString(BookRequest.FileBookingId)) + "</documentNumber>");
             pBookRQ.Append("<country>15</country>");
             pBookRQ.Append("<region>test</region>");
@@ -1020,7 +1027,7 @@ namespace HotelSources
             pBookRQ.Append("<Type>SL</Type>");
             pBookRQ.Append("</payment>");
             pBookRQ.Append("<comment>");
-            pBookRQ.Append("<text>requesting a double bed</text>");
+            pBookRQ.Append("<text></text>");
             pBookRQ.Append("</comment>");
             pBookRQ.Append("<Reference>" + SecurityElement.Escape(Convert.ToString(BookRequest.FileBookingId)) + "</Reference>");
             pBookRQ.Append("<PriceChange>" + SecurityElement.Escape(BookRequest.Accommodation.RoomTypeCode.Split('|')[2]) + "</PriceChange>");
