@@ -96,8 +96,7 @@ namespace VeturisStub
                     .Select(x => new Room()
                     {
                         RoomType = new RoomType() { Name = (string)x.room.Attribute("name") },
-                        Board = x.room.Elements("board").Select(b => Offer($"{hotel.Attribute("id").Value}_{x.index}_{b.Attribute("type").Value}_{checkIn}_{checkOut}_{guests}").Board)
-                            .OrderBy(b => decimal.Parse(b.PriceAgency, CultureInfo.InvariantCulture)).ToList()
+                        Board = x.room.Elements("board").Select(b => Offer($"{hotel.Attribute("id").Value}_{x.index}_{b.Attribute("type").Value}_{checkIn}_{checkOut}_{guests}").Board).ToList()
                     }).ToList();
                 if (rooms.Count > 0)
                     hotels.Add(new Hotel() { HotelDetails = new HotelDetails() { ID = (string)hotel.Attribute("id"), Name = (string)hotel.Attribute("name") }, Accommodations = new Accommodations() { Room = rooms } });

@@ -7,6 +7,7 @@ using System.Collections.Generic;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Backend.Tests
@@ -32,17 +33,17 @@ namespace Backend.Tests
             return request;
         }
 
-        private HotelSearchRS Search(HotelSearchRQ request)
+        private HotelSearchRS Search(HotelSearchRQ request, IHotel hotel = null)
         {
             HotelSearchRS response = new HotelSearchRS() { HotelStays = new List<HotelStay>(), Filter = new Filter() };
-            Hotel.Search(request, ref response);
+            (hotel ?? Hotel).Search(request, ref response);
             return response;
         }
 
-        private HotelRoomRS Rooms()
+        private HotelRoomRS Rooms(string hotelId = "|1001")
         {
             HotelSearchRQ request = SearchRequest();
-            request.Request.HotelRef = new HotelRef() { HotelId = "|1001" };
+            request.Request.HotelRef = new HotelRef() { HotelId = hotelId };
             return Common.Deserialize<HotelRoomRS>(Hotel.Price(request, request.Request.HotelRef.HotelId));
         }
 
@@ -79,13 +80,48 @@ namespace Backend.Tests
         {
             List<HotelStay> stays = Search(SearchRequest()).HotelStays;
 
-            // 1003 takes one guest a room, 1004 is in the database only.
+            // 1000 has no price, 1003 takes one guest a room, 1004 is in the database only.
             Assert.Equal(new[] { "|1001", "|1002" }, stays.Select(x => x.BasicPropertyInfo.HotelCode));
             BasicPropertyInfoType hotel = stays[0].BasicPropertyInfo;
             Assert.Equal("Hotel Plaza Mayor", hotel.HotelName);
             Assert.Equal("Plaza Mayor 3, 28012 Madrid", Assert.Single(hotel.Address.AddressLines));
             Assert.Equal("4", hotel.StarRating);
             Assert.Equal(60m * Nights * 2 * 1.1m, stays[0].TotalAmount);
+            Assert.Equal(CancelPolicy.Refundable, hotel.CnxPolicy);
+            // 1002 lists its dearer board first.
+            Assert.Equal(90m * Nights * 2 * 1.1m, stays[1].TotalAmount);
+        }
+
+        [Fact]
+        public void SearchAsksEachDestinationAndCachesItsHotelsForTheMealFilter()
+        {
+            HotelSearchRQ request = SearchRequest();
+            request.Request.HotelCity.VeturisCode = "MAD,MAD2";
+            request.Request.HotelCity.VeturisHC = "1001/1002";
+            Assert.Contains(Search(request).HotelStays, x => x.BasicPropertyInfo.HotelCode == "|1001");
+
+            request.Request.MealType = "BB";
+            Veturis.HotelActionURL = "http://127.0.0.1:9/";
+            List<HotelStay> stays = Search(request).HotelStays;
+            Assert.NotEmpty(stays);
+            Assert.All(stays, x => Assert.Equal("|1002", x.BasicPropertyInfo.HotelCode));
+        }
+
+        [Fact]
+        public void ConcurrentSearchesPostTheirOwnAccounts()
+        {
+            HotelSearchRQ[] requests = Enumerable.Range(0, 8).Select(i => SearchRequest()).ToArray();
+            for (int i = 0; i < requests.Length; i++)
+            {
+                requests[i].TraceId += i;
+                if (i % 2 == 1)
+                    requests[i].AgentSupplierMapping[0].Password = "wrong";
+            }
+            int[] found = new int[requests.Length];
+
+            Parallel.For(0, requests.Length, i => found[i] = Search(requests[i], new Veturis()).HotelStays.Count);
+
+            Assert.Equal(new[] { 2, 0, 2, 0, 2, 0, 2, 0 }, found);
         }
 
         [Fact]
@@ -118,6 +154,7 @@ namespace Backend.Tests
             Assert.Equal(DateTime.Today.AddDays(30 - 3 - 2), Assert.Single(room.CancelPolicies.CancelPenalties).Start);
             Assert.Equal(CancelPolicy.NonRefundable, rooms.RoomTypes[2].CnxPolicy);
             Assert.All(rooms.RoomTypes, x => Assert.Equal(5, x.RoomTypeCode.Split('|').Length));
+            Assert.Equal(new[] { "Bed and breakfast", "Bed and breakfast" }, Rooms("|1001|BB").RoomTypes.Select(x => x.BoardBasis));
         }
 
         [Fact]
@@ -150,6 +187,9 @@ namespace Backend.Tests
                 Assert.Equal("True", command.ExecuteScalar());
             }
             Assert.True(File.Exists(Path.Combine(LogPath, "Bookings", "FB-" + TraceId, "Veturis", "Veturis", "Booking", $"RS_{TraceId}.xml")));
+            string supplierRequest = File.ReadAllText(Path.Combine(LogPath, "Veturis", "Booking", $"RQ_{TraceId}.xml"));
+            Assert.Contains("<client><name>Ana</name><surnames>Lopez</surnames>", supplierRequest);
+            Assert.DoesNotContain("double bed", supplierRequest);
         }
 
         [Fact]
