@@ -82,14 +82,14 @@ namespace HotelSources
                                 {
                                     Audit.SaveXml($@"Veturis/Search/RQ_{traceid}", "<HotelRequests>" + RequestXml + "</HotelRequests>");
                                     Audit.SaveXml($@"Veturis/Search/RS_{traceid}", Core.Common.Serialize<List<HotelSearch.Hotel>>(CityHotels));
-                                    response.HotelStays = response.HotelStays.Concat(cityResponse.HotelStays.ToList()).ToList();
+                                    response.HotelStays = response.HotelStays.Concat(cityResponse.HotelStays).ToList();
                                     Audit.Add(traceid, EventType.Search.ToString(), "successfull supplier interation", string.Empty, "Veturis", true, "<HotelRequests>" + RequestXml + "</HotelRequests>", "<HotelResults>" + ResponseXml + "</HotelResults>", SupplierCount, ParseCount);
                                 }
                             }
                             else
                             {
                                 List<string> HotelIds = new List<string>();
-                                List<Task> SearchTasks = new List<Task>();
+                                List<Task<string>> SearchTasks = new List<Task<string>>();
                                 List<HotelSearch.Hotel> Hotels = new List<HotelSearch.Hotel>();
                                 HotelStaticData hsd = new HotelStaticData();
                                 HotelIds.AddRange(hsd.GetVeturisHotelIds(_searchRequest.Request.HotelCity.CityName).Tables[0].Rows[0][0].ToString().Split('/'));
@@ -102,7 +102,7 @@ namespace HotelSources
                                     SearchTasks.Add(Task.Factory.StartNew(() => httpPost(_searchRQ, HotelActionURL)));
                                     SkipCount += 100;
                                 }
-                                Task<string>[] Results = SearchTasks.Cast<Task<string>>().ToArray();
+                                Task<string>[] Results = SearchTasks.ToArray();
                                 List<HotelSearch.Hotel> CollectedHotels = new List<HotelSearch.Hotel>();
                                 Task.WaitAll(Results, TimeSpan.FromSeconds(20));
                                 CollectHotels(Results, CollectedHotels);
@@ -515,7 +515,7 @@ namespace HotelSources
                                 }
                             }
                             else
-                                Array.Fill(LastCancellationDeadline, Convert.ToDateTime(DateTime.Now));
+                                Array.Fill(LastCancellationDeadline, DateTime.Now);
                         }
                         if (MinPrice == 0)
                         {
@@ -530,7 +530,7 @@ namespace HotelSources
                             if (hotelstay.BasicPropertyInfo.BedType == null || !hotelstay.BasicPropertyInfo.BedType.Contains(BedType))
                                 hotelstay.BasicPropertyInfo.BedType += (!string.IsNullOrEmpty(hotelstay.BasicPropertyInfo.BedType) ? "," : "") + BedType;
                             hotelstay.TotalAmount = Math.Round(TotalAmount * ConversionRate, 2);
-                            hotelstay.BasicPropertyInfo.CnxPolicy = HotelBookingEngine.CancelPolicy.getCnxPolicy(LastCancellationDeadline.Min(d => d), _searchRequest.Agent.PrePaymentDeadline);
+                            hotelstay.BasicPropertyInfo.CnxPolicy = HotelBookingEngine.CancelPolicy.getCnxPolicy(LastCancellationDeadline.Min(), _searchRequest.Agent.PrePaymentDeadline);
                             ParseCount = ParseCount + 1;
                             response.HotelStays.Add(hotelstay);
                         }
@@ -705,7 +705,7 @@ namespace HotelSources
                                     CancelPolicy.getDefaultCancelPolicy(ref CancelPolicies, _searchRequest.Request.StayDateRange.End);
                                 CancelPolicies.CancelPenalties.Where(x => x.AmountPercent != null).ToList().ForEach(x =>
                                 {
-                                    x.AmountPercent.Amount = Convert.ToDecimal(roomtype.TotalPrice);
+                                    x.AmountPercent.Amount = roomtype.TotalPrice;
                                     x.AmountPercent.Percent = 0;
                                     x.AmountPercent.BasisType = AmountPercentTypeBasisType.FullStay;
                                 });
@@ -769,7 +769,7 @@ namespace HotelSources
         public string CheckRates(CheckRatesRQ CheckRatesRequest)
         {
             string CheckRatesResponse = string.Empty;
-            HotelBookRQ BookRequest = (HotelBookRQ)CheckRatesRequest;
+            HotelBookRQ BookRequest = CheckRatesRequest;
             traceid = BookRequest.TraceId;
             try
             {
@@ -813,7 +813,7 @@ namespace HotelSources
         private string CheckRatesRS(string PreBookingRS, CheckRatesRQ CheckRatesRequest)
         {
             string CheckRatesResponse = string.Empty;
-            HotelBookRQ BookRequest = (HotelBookRQ)CheckRatesRequest;
+            HotelBookRQ BookRequest = CheckRatesRequest;
             try
             {
                 XmlSerializer serializer = new XmlSerializer(typeof(CheckRates.AdditionalInformationRS));
@@ -821,7 +821,7 @@ namespace HotelSources
                 CheckRates.AdditionalInformationRS additionalInfoRS = (CheckRates.AdditionalInformationRS)serializer.Deserialize(reader);
                 HotelBookingEngine.CheckRatesRS response = new HotelBookingEngine.CheckRatesRS();
                 response.TraceId = traceid;
-                ((HotelBookRS)response).Status = "Fail";
+                response.Status = "Fail";
                 if (additionalInfoRS != null && additionalInfoRS.AdditionalInformation != null && additionalInfoRS.AdditionalInformation.Rooms.Room != null)
                 {
                     try
@@ -870,7 +870,7 @@ namespace HotelSources
                                     x.AmountPercent.BasisType = AmountPercentTypeBasisType.FullStay;
                                 });
                                 CancelPolicies.CancelPenalties = CancelPolicies.CancelPenalties?.OrderBy(x => x.Start).Take(1).ToArray();
-                                ((HotelBookRS)response).CancelPolicies = CancelPolicies;
+                                response.CancelPolicies = CancelPolicies;
                                 try
                                 {
                                     string RoomsXml = Audit.FetchHotelXml($@"Rooms/ParseRS_{traceid}_{HotelSource.Veturis}");
@@ -901,13 +901,13 @@ namespace HotelSources
                                 {
                                     Audit.Add(traceid, EventType.PreBooking.ToString(), ex.Message, ex.ToString(), "Veturis", false, "", "", 0, 0);
                                 }
-                                ((HotelBookRS)response).Status = "Success";
+                                response.Status = "Success";
                             }
                         }
                     }
                     catch (Exception ex)
                     {
-                        ((HotelBookRS)response).Status = ex.Message;
+                        response.Status = ex.Message;
                         Audit.Add(traceid, EventType.CheckRates.ToString(), ex.Message, ex.ToString(), "Veturis", false, "", "", 0, 0);
                     }
                 }
@@ -939,7 +939,7 @@ namespace HotelSources
                 {
                     Audit.HotelBookingLog(traceid, EventType.Book.ToString(), $@"Veturis:- error while generating book request: Exception- {ex.Message}", "", "", false);
                 }
-                if (Convert.ToString(ConfigurationManager.AppSettings["IsBookingLive"]) == "1" && GetSupplierRS(pBookRQ, HotelActionURL, ref pBookRS))
+                if (ConfigurationManager.AppSettings["IsBookingLive"] == "1" && GetSupplierRS(pBookRQ, HotelActionURL, ref pBookRS))
                 {
                     try
                     {
@@ -956,7 +956,7 @@ namespace HotelSources
                     Audit.HotelBookingLog(traceid, EventType.Book.ToString(), "exception while supplier booking interation", "Request:-" + pBookRQ + " Response:-" + pBookRS, "Veturis", false);
                 }
                 Audit.SaveXml($@"Veturis/Booking/RS_{traceid}", pBookRS);
-                if (Convert.ToString(ConfigurationManager.AppSettings["IsSaveBookingLogs"]) == "1")
+                if (ConfigurationManager.AppSettings["IsSaveBookingLogs"] == "1")
                     Audit.CopyLogsByTraceId(traceid, BookRequest.FileBookingId, "Veturis");
             }
             else
@@ -974,7 +974,7 @@ namespace HotelSources
             pBookRQ.Append("<client>");
             pBookRQ.Append("<name>" + SecurityElement.Escape(BookRequest.Rooms[0].Adults[0].FirstName) + "</name>");
             pBookRQ.Append("<surnames>" + SecurityElement.Escape(BookRequest.Rooms[0].Adults[0].LastName) + "</surnames>");
-            pBookRQ.Append("<documentNumber>" + SecurityElement.Escape(Convert.ToString(BookRequest.FileBookingId)) + "</documentNumber>");
+            pBookRQ.Append("<documentNumber>" + SecurityElement.Escape(BookRequest.FileBookingId) + "</documentNumber>");
             pBookRQ.Append("<country>15</country>");
             pBookRQ.Append("<region>test</region>");
             pBookRQ.Append("<EMail>bookings@agency.example</EMail>");
@@ -1029,7 +1029,7 @@ namespace HotelSources
             pBookRQ.Append("<comment>");
             pBookRQ.Append("<text></text>");
             pBookRQ.Append("</comment>");
-            pBookRQ.Append("<Reference>" + SecurityElement.Escape(Convert.ToString(BookRequest.FileBookingId)) + "</Reference>");
+            pBookRQ.Append("<Reference>" + SecurityElement.Escape(BookRequest.FileBookingId) + "</Reference>");
             pBookRQ.Append("<PriceChange>" + SecurityElement.Escape(BookRequest.Accommodation.RoomTypeCode.Split('|')[2]) + "</PriceChange>");
             pBookRQ.Append("</Request>");
             pBookRQ.Append("</BookingConfirmationRQ>");
@@ -1099,7 +1099,7 @@ namespace HotelSources
                         try
                         {
                             Audit.SaveXml($@"Veturis/Cancel/RS_{traceid}", pCancelRS);
-                            if (Convert.ToString(ConfigurationManager.AppSettings["IsSaveBookingLogs"]) == "1")
+                            if (ConfigurationManager.AppSettings["IsSaveBookingLogs"] == "1")
                                 Audit.CopyLogsByTraceId(traceid, CancelRequest.FileBookingId, "Veturis");
                             XmlSerializer serializer = new XmlSerializer(typeof(BookingCancel.BookingCancellationRS));
                             StringReader reader = new StringReader(pCancelRS);
