@@ -40,7 +40,6 @@ namespace HotelSources
 
                 if (getCredentials(pSearchRequest.AgentSupplierMapping))
                 {
-                    string pSearchRS = string.Empty;
                     int SupplierCount = 0;
                     int ParseCount = 0;
                     _searchRequest = pSearchRequest;
@@ -103,10 +102,8 @@ namespace HotelSources
                                     SkipCount += 100;
                                 }
                                 Task<string>[] Results = SearchTasks.ToArray();
-                                List<HotelSearch.Hotel> CollectedHotels = new List<HotelSearch.Hotel>();
                                 Task.WaitAll(Results, TimeSpan.FromSeconds(20));
-                                CollectHotels(Results, CollectedHotels);
-                                Hotels.AddRange(CollectedHotels);
+                                CollectHotels(Results, Hotels);
                                 GetSearchRS(Hotels, ref response, ref SupplierCount, ref ParseCount);
                                 Audit.SaveXml($@"Veturis/Search/RS_{traceid}", Core.Common.Serialize<List<HotelSearch.Hotel>>(Hotels));
                             }
@@ -122,7 +119,7 @@ namespace HotelSources
                     }
                 }
                 else
-                    Audit.Add(traceid, EventType.Search.ToString(), $@"Credentials Not Found", string.Empty, "Veturis", false, "", "", 0, 0);
+                    Audit.Add(traceid, EventType.Search.ToString(), "Credentials Not Found", string.Empty, "Veturis", false, "", "", 0, 0);
             }
             catch (Exception ex)
             {
@@ -241,7 +238,6 @@ namespace HotelSources
         }
         private string httpPost(string pRequest, string method)
         {
-            string Response = string.Empty;
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
 
@@ -262,21 +258,21 @@ namespace HotelSources
 
                 using (var response = (HttpWebResponse)httpWebRequest.GetResponse())
                 using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
-                    return Response = streamReader.ReadToEnd();
+                    return streamReader.ReadToEnd();
             }
 
-            catch (System.Net.WebException WE)
+            catch (WebException WE)
             {
                 if (WE.Response != null)
                 {
-                    using (System.IO.Stream responseStream = WE.Response.GetResponseStream())
+                    using (Stream responseStream = WE.Response.GetResponseStream())
                     {
                         using (StreamReader streamReader = new StreamReader(responseStream))
-                            return Response = streamReader.ReadToEnd();
+                            return streamReader.ReadToEnd();
                     }
                 }
                 else
-                    return Response = WE.Message;
+                    return WE.Message;
             }
         }
         private bool GetSupplierRS(string pRequest, string HotelActionURL, ref string pSearchRS)
@@ -310,7 +306,7 @@ namespace HotelSources
             {
                 if (WE.Response != null)
                 {
-                    using (System.IO.Stream responseStream = WE.Response.GetResponseStream())
+                    using (Stream responseStream = WE.Response.GetResponseStream())
                     {
                         using (StreamReader streamReader = new StreamReader(responseStream))
                             pSearchRS = streamReader.ReadToEnd();
@@ -433,8 +429,7 @@ namespace HotelSources
             {
                 if (Hotels != null && Hotels.Count > 0)
                 {
-                    string Currency = string.Empty;
-                    Currency = Hotels.FirstOrDefault().Accommodations.Room.FirstOrDefault().Board.FirstOrDefault().Currency;
+                    string Currency = Hotels.FirstOrDefault().Accommodations.Room.FirstOrDefault().Board.FirstOrDefault().Currency;
                     if (_searchRequest.GeneralInfo.RequestedCurrency.ToUpper() != Currency.ToUpper())
                     {
                         ConversionRate = _searchRequest.CurrencyConversion.Where(x => x.FromCurrency == Currency.ToUpper()).FirstOrDefault().CurrentConversionFactor;
@@ -497,11 +492,7 @@ namespace HotelSources
                         if (hotelstay.BasicPropertyInfo.Meals == null || !hotelstay.BasicPropertyInfo.Meals.Contains(Meal))
                             hotelstay.BasicPropertyInfo.Meals += (!string.IsNullOrEmpty(hotelstay.BasicPropertyInfo.Meals) ? "," : "") + Meal;
 
-                        string Price = string.Empty;
-                        if (objRoom.Board.PriceAgency != null)
-                            Price = objRoom.Board.PriceAgency;
-                        else
-                            Price = objRoom.Board.PriceAgency;
+                        string Price = objRoom.Board.PriceAgency;
                         if (MinPrice == 0 || MinPrice > Convert.ToDecimal(Price))
                         {
                             BedType = HotelBookingEngine.MapHotelBoardBasis.GetMappedBoardBasis(GetBoardType(Convert.ToInt32(objRoom.Board.Board_type.ID)));
@@ -511,7 +502,7 @@ namespace HotelSources
                                 if (objRoom.Board.Cancellation != null)
                                 {
                                     if (objRoom.Board.Cancellation.From != null)
-                                        Array.Fill(LastCancellationDeadline, Convert.ToDateTime(objRoom.Board.Cancellation.From != null ? objRoom.Board.Cancellation.From : DateTime.Now.ToString()));
+                                        Array.Fill(LastCancellationDeadline, Convert.ToDateTime(objRoom.Board.Cancellation.From));
                                 }
                             }
                             else
@@ -602,9 +593,9 @@ namespace HotelSources
             {
                 string[] SupplierHotelId = hotelId.Split('|');
                 string meal = string.Empty;
-                if (hotelId.Split('|').Count() > 2)
+                if (SupplierHotelId.Length > 2)
                 {
-                    meal = !string.IsNullOrEmpty(hotelId.Split('|')[2]) ? hotelId.Split('|')[2] : "";
+                    meal = SupplierHotelId[2];
                 }
                 XmlSerializer serializer = new XmlSerializer(typeof(HotelSearch.ResultadosRS));
                 StringReader reader = new StringReader(pPriceRS);
@@ -698,7 +689,7 @@ namespace HotelSources
                                     penalty.AmountPercent = new AmountPercentType();
                                     penalty.AmountPercent.BasisType = AmountPercentTypeBasisType.FullStay;
                                     penalty.AmountPercent.Amount = Convert.ToDecimal(board.Cancellation.Price.ToString());
-                                    CancelPolicy.getCancelPolicyDeadLine(ref penalty, _searchRequest.Agent, Convert.ToDateTime(board.Cancellation.From), board.Cancellation.From != null ? Convert.ToDateTime(board.Cancellation.From) : _searchRequest.Request.StayDateRange.End, traceid, "Veturis", ref CancelPenalties);
+                                    CancelPolicy.getCancelPolicyDeadLine(ref penalty, _searchRequest.Agent, Convert.ToDateTime(board.Cancellation.From), Convert.ToDateTime(board.Cancellation.From), traceid, "Veturis", ref CancelPenalties);
                                     CancelPolicies.CancelPenalties = CancelPenalties.ToArray();
                                 }
                                 else
@@ -855,7 +846,7 @@ namespace HotelSources
                                     }
                                     else if (period.From != null)
                                     {
-                                        CancelPolicy.getCancelPolicyDeadLine(ref penalty, BookRequest.Agent, Convert.ToDateTime(period.From), period.To != null ? Convert.ToDateTime(period.To) : BookRequest.StayDateRange.End, traceid, "Veturis", ref CancelPenalties);
+                                        CancelPolicy.getCancelPolicyDeadLine(ref penalty, BookRequest.Agent, Convert.ToDateTime(period.From), BookRequest.StayDateRange.End, traceid, "Veturis", ref CancelPenalties);
                                         penalty.AmountPercent.NmbrOfNights = BookRequest.StayDateRange.End.Subtract(BookRequest.StayDateRange.Start).Days;
                                     }
                                 }
