@@ -236,7 +236,7 @@ namespace HotelSources
                 return "No HotelId Found!";
             }
         }
-        private string httpPost(string pRequest, string method)
+        private string httpPost(string pRequest, string HotelActionURL)
         {
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -275,7 +275,7 @@ namespace HotelSources
                     return WE.Message;
             }
         }
-        private bool GetSupplierRS(string pRequest, string HotelActionURL, ref string pSearchRS)
+        private bool GetSupplierRS(string pRequest, string HotelActionURL, ref string pSupplierRS)
         {
             ServicePointManager.Expect100Continue = true;
             ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
@@ -297,8 +297,8 @@ namespace HotelSources
 
                 using (var response = (HttpWebResponse)httpWebRequest.GetResponse())
                 using (StreamReader streamReader = new StreamReader(response.GetResponseStream()))
-                    pSearchRS = streamReader.ReadToEnd();
-                if (pSearchRS.Contains("<hotels total=\"0\"/>"))
+                    pSupplierRS = streamReader.ReadToEnd();
+                if (pSupplierRS.Contains("<hotels total=\"0\"/>"))
                     return false;
                 return true;
             }
@@ -309,16 +309,16 @@ namespace HotelSources
                     using (Stream responseStream = WE.Response.GetResponseStream())
                     {
                         using (StreamReader streamReader = new StreamReader(responseStream))
-                            pSearchRS = streamReader.ReadToEnd();
+                            pSupplierRS = streamReader.ReadToEnd();
 
                     }
 
                 }
                 else
                 {
-                    pSearchRS = WE.Message;
+                    pSupplierRS = WE.Message;
                 }
-                pSearchRS = Audit.SerializeError(pSearchRS, traceid);
+                pSupplierRS = Audit.SerializeError(pSupplierRS, traceid);
                 return false;
             }
         }
