@@ -62,11 +62,13 @@ namespace HotelSources
                                     string pCityRS = string.Empty;
                                     if (GetSupplierRS(pSearchRQ, HotelActionURL, ref pCityRS))
                                     {
+                                        List<HotelSearch.Hotel> DestinationHotels = new List<HotelSearch.Hotel>();
+                                        CollectHotels(new[] { Task.FromResult(pCityRS) }, DestinationHotels);
                                         lock (CityHotels)
                                         {
                                             RequestXml += pSearchRQ;
                                             ResponseXml += pCityRS;
-                                            CollectHotels(new[] { Task.FromResult(pCityRS) }, CityHotels);
+                                            CityHotels.AddRange(DestinationHotels);
                                         }
                                     }
                                     else
